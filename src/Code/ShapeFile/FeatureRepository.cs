@@ -21,7 +21,7 @@ namespace LANNOLOR.Services.Provider.ShapeFile
     {
         private const int DoubleLength = 18;
         private const int DoubleDecimals = 8;
-        private const int IntLength = 10;
+        private const int IntLength = 11;
         private const int LongLength = 18;
         private const int IntDecimals = 0;
         private const int StringLength = 254;
