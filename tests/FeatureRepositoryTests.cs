@@ -63,7 +63,7 @@ namespace LANNOLOR.Services.Tests
 
             foreach (FeatureCollection<string> read in new[] { _repository.Get("cities.shp").Value, _repository.Get("cities.shp", true).Value })
             {
-                Assert.Equal("cities cities GEOGCS[\"WGS 84\"]", read.Id + " " + read.Name + " " + read.Metadata["Projection"]);
+                Assert.Equal("cities.shp cities GEOGCS[\"WGS 84\"]", read.Id + " " + read.Name + " " + read.Metadata["Projection"]);
                 Assert.Equal("name:String:254 people:Int32:11 area:Double:18 capital:Boolean:1 founded:DateTime:8 code:Int64:18", _Columns(read));
                 Assert.Equal(cities.Features.Select(f => f.AttributeValues), read.Features.Select(f => f.AttributeValues));
                 Assert.Equal(cities.Features.Select(f => f.Geometry.AsBinary()), read.Features.Select(f => f.Geometry.AsBinary()));
@@ -135,6 +135,7 @@ namespace LANNOLOR.Services.Tests
             new FeatureRepository(Directory.CreateDirectory(Path.Combine(_folder, "sub")).FullName).Add(_Cities());
 
             Assert.Equal(new[] { 2, 2 }, _repository.GetAll().Select(collection => collection.Features.Count));
+            Assert.All(_repository.GetAll(), collection => Assert.True(_repository.Get(collection.Id).HasValue));
         }
 
         [Fact]
@@ -148,7 +149,7 @@ namespace LANNOLOR.Services.Tests
 
             _repository.Update(updated);
             Assert.Equal("Nice", _repository.Get("cities.shp").Value.Features.Single().AttributeValues["name"]);
-            _repository.Remove("cities.shp");
+            _repository.Remove(_repository.GetAll().Single().Id);
             Assert.Empty(Directory.GetFiles(_folder));
         }
 

@@ -230,7 +230,7 @@ namespace LANNOLOR.Services.Provider.ShapeFile
             {
                 using (ShapefileDataReader shapeReader = new ShapefileDataReader(fileName, new GeometryFactory()))
                 {
-                    FeatureCollection<string> fc = new FeatureCollection<string>(Path.GetFileNameWithoutExtension(fileName), Path.GetFileNameWithoutExtension(fileName), null);
+                    FeatureCollection<string> fc = new FeatureCollection<string>(File.Exists(_path) ? Path.GetFileName(fileName) : Path.GetRelativePath(_path, fileName), Path.GetFileNameWithoutExtension(fileName), null);
                     foreach (DbaseFieldDescriptor dbaseField in shapeReader.DbaseHeader.Fields)
                         fc.Attributes.Add(new Attribute(dbaseField.Name, dbaseField.Type, dbaseField.Length));
 
