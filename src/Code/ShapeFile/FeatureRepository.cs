@@ -8,7 +8,6 @@ using GisSharpBlog.NetTopologySuite.Geometries;
 using GisSharpBlog.NetTopologySuite.IO;
 using Attribute = LANNOLOR.Services.GIS.Attribute;
 using Feature = LANNOLOR.Services.GIS.Feature;
-using IGeometry = LANNOLOR.Services.GIS.IGeometry;
 
 namespace LANNOLOR.Services.Provider.ShapeFile
 {
@@ -91,7 +90,6 @@ namespace LANNOLOR.Services.Provider.ShapeFile
         public void Add(FeatureCollection<string> entity)
         {
             string projection = entity.Metadata.ContainsKey("Projection") ? (string)entity.Metadata["Projection"] : null;
-            GeometryFactory factory = new GeometryFactory();
             string path = _path;
             if (Directory.Exists(_path))
             {
@@ -114,9 +112,8 @@ namespace LANNOLOR.Services.Provider.ShapeFile
                     }
                     netTopologyFeatures.Add(new GisSharpBlog.NetTopologySuite.Features.Feature(geometry, atable));
                 });
-            ShapefileDataWriter shapeWriter = new ShapefileDataWriter(shapeFilePathWithoutExt, factory);
-            DbaseFileHeader header = _GetHeader(entity);
-            shapeWriter.Header = header;
+            ShapefileDataWriter shapeWriter = new ShapefileDataWriter(shapeFilePathWithoutExt, new GeometryFactory());
+            shapeWriter.Header = _GetHeader(entity);
             shapeWriter.Write(netTopologyFeatures);
             if (!string.IsNullOrEmpty(projection))
                 _CreatePrjFile(shapeFilePathWithoutExt, projection);
@@ -236,8 +233,7 @@ namespace LANNOLOR.Services.Provider.ShapeFile
 
                     while (shapeReader.Read())
                     {
-                        IGeometry g = GeoAPI.Geometry.FromWkb(shapeReader.Geometry.AsBinary());
-                        Feature feature = new Feature(g);
+                        Feature feature = new Feature(GeoAPI.Geometry.FromWkb(shapeReader.Geometry.AsBinary()));
                         for (int i = 0; i < shapeReader.DbaseHeader.NumFields; i++)
                             feature.AttributeValues.Add(shapeReader.DbaseHeader.Fields[i].Name, shapeReader.GetValue(i));
 
@@ -294,9 +290,8 @@ namespace LANNOLOR.Services.Provider.ShapeFile
 
         private DbaseFileHeader _GetHeader(FeatureCollection<string> entity)
         {
-            List<Attribute> types = entity.Attributes;
             DbaseFileHeader header = new DbaseFileHeader {NumRecords = entity.Features.Count};
-            foreach (var type in types)
+            foreach (var type in entity.Attributes)
             {
                 string name = type.Name;
                 var dtType = type.DataType;
