@@ -90,7 +90,7 @@ namespace LANNOLOR.Services.Tests
                 _Feature("POINT (1 2)", "i", 7)));
 
             List<Feature> read = _repository.Get("nulls.shp").Value.Features;
-            Assert.Equal(new object[] { int.MinValue, (long)int.MinValue, 0, -1e20, "", false, new DateTime(1, 1, 1) }, read[1].AttributeValues.Values);
+            Assert.Equal(new object[] { int.MinValue, (long)int.MinValue, 0, -1e20, "", false, DateTime.MinValue }, read[1].AttributeValues.Values);
             Assert.Equal(new object[] { 7, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value, DBNull.Value }, read[2].AttributeValues.Values);
         }
 

@@ -330,7 +330,7 @@ namespace LANNOLOR.Services.Provider.ShapeFile
                 else if (dataType == typeof (bool))
                     result = false;
                 else if (dataType == typeof (DateTime))
-                    result = new DateTime(1, 1, 1);
+                    result = DateTime.MinValue;
                 else
                     throw new ArgumentException("Type " + dataType.Name + " not supported");
             }
